@@ -1,0 +1,197 @@
+using System;
+using System.ComponentModel;
+using CommonHelper;
+
+namespace SulsimConverterGUI
+{
+    /// <summary>
+    /// One row in the conversion list. Its properties raise PropertyChanged so bound views refresh.
+    /// </summary>
+    public class FileInfo : INotifyPropertyChanged
+    {
+        #region Private
+        private bool _IsDumb;
+        private string _sourceName;
+        private string _sourcePath;
+        private string _targetName;
+        private string _targetPath;
+        private string m_status;
+        /// <summary>
+        /// Starts empty, not null, so bindings and comparisons see a string from the first read.
+        /// </summary>
+        private string m_Notes = string.Empty;
+        private byte m_statusId;
+        private byte m_ColorId;
+        private bool _isConverting;
+        #endregion
+
+        #region Public
+
+        public bool IsDumb
+        {
+            get { return _IsDumb; }
+            set
+            {
+                // IsDumb, Status, StatusId, ColorId and Notes notify only on a real change. The
+                // name, path and IsConverting setters notify on every assignment, even when the
+                // value is unchanged.
+                if (_IsDumb != value)
+                {
+                    _IsDumb = value;
+                    NotifyPropertyChanged("IsDumb");
+                }
+            }
+        }
+
+        public string SourceName
+        {
+            set
+            {
+                _sourceName = value;
+                NotifyPropertyChanged("SourceName");
+            }
+            get
+            {
+                return _sourceName;
+            }
+        }
+
+        public string SourcePath
+        {
+            set
+            {
+                _sourcePath = value;
+                NotifyPropertyChanged("SourcePath");
+            }
+            get
+            {
+                return _sourcePath;
+            }
+        }
+
+        public string TargetName
+        {
+            set
+            {
+                _targetName = value;
+                NotifyPropertyChanged("TargetName");
+            }
+            get
+            {
+                return _targetName;
+            }
+        }
+
+        public string TargetPath
+        {
+            set
+            {
+                _targetPath = value;
+                NotifyPropertyChanged("TargetPath");
+            }
+            get
+            {
+                return _targetPath;
+            }
+        }
+
+        public string Status
+        {
+            set
+            {
+                if (m_status != value)
+                {
+                    m_status = value;
+                    this.NotifyPropertyChanged("Status");
+                }
+            }
+            get
+            {
+                return m_status;
+            }
+        }
+
+        public byte StatusId
+        {
+            set
+            {
+                if (m_statusId != value)
+                {
+                    m_statusId = value;
+                    NotifyPropertyChanged("StatusId");
+                }
+            }
+            get
+            {
+                return m_statusId;
+            }
+        }
+
+        public byte ColorId
+        {
+            set
+            {
+                if (m_ColorId != value)
+                {
+                    m_ColorId = value;
+                    NotifyPropertyChanged("ColorId");
+                }
+            }
+            get
+            {
+                return m_ColorId;
+            }
+        }
+        public string Notes
+        {
+            set
+            {
+                if (m_Notes != value)
+                {
+                    m_Notes = value;
+                    NotifyPropertyChanged("Notes");
+                }
+            }
+            get
+            {
+                return m_Notes;
+            }
+        }
+
+        public bool IsConverting
+        {
+            get
+            {
+                return _isConverting;
+            }
+
+            set
+            {
+                _isConverting = value;
+                NotifyPropertyChanged("IsConverting");
+            }
+        }
+
+        /// <summary>
+        /// IsFileConverted and CaseConvertType raise no change notification, so bound views will
+        /// not refresh when they are set.
+        /// </summary>
+        public bool IsFileConverted { get; set; }
+
+        public ConversionType CaseConvertType
+        {
+            get; set;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        #endregion
+
+        #region Functions
+
+        private void NotifyPropertyChanged(String propname)
+        {
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propname));
+        }
+        #endregion
+    }
+}
