@@ -7,7 +7,7 @@ namespace SulsimConverterGUI
 {
     public static class DirectoryInfoHelper
     {
-        public static IEnumerable<FileInfo> GetFilesByExtensions(this DirectoryInfo dir, params string[] extensions)
+        public static IEnumerable<System.IO.FileInfo> GetFilesByExtensions(this DirectoryInfo dir, params string[] extensions)
         {
             if (extensions == null)
             {
@@ -17,7 +17,7 @@ namespace SulsimConverterGUI
             // Matching is exact and case-sensitive against f.Extension, so pass every spelling you
             // need, e.g. ".s71" and ".S71". Only the top directory is searched, and the result is
             // enumerated lazily.
-            IEnumerable<FileInfo> files = dir.EnumerateFiles().Where(f =>
+            IEnumerable<System.IO.FileInfo> files = dir.EnumerateFiles().Where(f =>
                 extensions.Contains(f.Extension));
             return files;
         }

@@ -1,6 +1,5 @@
 using CommonHelper;
 using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Ribbon;
 using Microsoft.Win32;
 using System;
@@ -21,7 +20,6 @@ using System.Windows.Shell;
 using SulsimConverterCoreNamespace;
 using SulsimConverterGUI.Properties;
 using AspenTech.HtmlHelp.StrongNameInvoke;
-using SulsimConverterGUI.LicensePrecheck;
 
 namespace SulsimConverterGUI
 {

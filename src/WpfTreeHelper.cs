@@ -50,7 +50,7 @@ namespace SulsimConverterGUI
 			for (var i = 0; i < count; i++)
 			{
 				var oo = VisualTreeHelper.GetChild(node, i);
-				if (oo is T == false)
+				if (oo is T == false || (oo as FrameworkElement).Name != childName)
 				{
 					result = FindChild<T>(oo, childName);
 					if (result == null || (result as FrameworkElement).Name != childName)

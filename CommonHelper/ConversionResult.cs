@@ -1,0 +1,12 @@
+namespace CommonHelper
+{
+    /// <summary>
+    /// Outcome of converting one source case.
+    /// </summary>
+    public enum ConversionResult
+    {
+        Success,
+        SucceedWithWarning,
+        CriticalError
+    }
+}
