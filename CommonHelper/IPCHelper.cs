@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Pipes;
 using System.Text;
 
 namespace CommonHelper
@@ -7,6 +8,8 @@ namespace CommonHelper
     /// <summary>
     /// Exchanges strings over a stream such as a named pipe. Each string is framed as a four-byte
     /// length followed by its UTF-8 bytes, so one read returns exactly one written string.
+    /// On Windows, writing to a pipe returns only once the other end has read everything written,
+    /// since a server that disconnects discards the bytes not yet read.
     /// </summary>
     public class IPCHelper
     {
@@ -24,6 +27,13 @@ namespace CommonHelper
             _stream.Write(length, 0, length.Length);
             _stream.Write(data, 0, data.Length);
             _stream.Flush();
+
+            // WaitForPipeDrain throws PlatformNotSupportedException off Windows.
+            PipeStream pipe = _stream as PipeStream;
+            if (pipe != null && Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                pipe.WaitForPipeDrain();
+            }
         }
 
         /// <summary>
