@@ -59,11 +59,13 @@ namespace SulsimConverterGUI
             // The first launch owns the mutex and creates the pipe server here, before startup
             // runs. A later launch only records that it is secondary; OnStartup then sends its
             // file over the pipe and exits.
-            if (!Mutex.TryOpenExisting(_mutexName, out _mutex))
+            // Creating and owning the mutex is one step, so of two launches started together
+            // only one creates it and becomes the first.
+            bool createdNew;
+            _mutex = new Mutex(true, _mutexName, out createdNew);
+            if (createdNew)
             {
-                // Created already owned, and held until OnExit closes it, so later launches find
-                // it with TryOpenExisting.
-                _mutex = new Mutex(true, _mutexName);
+                // Held until OnExit closes it, so later launches find it already created.
                 _previousInstanceExist = false;
                 _pipeServer = new NamedPipeServerStream(_pipeName, PipeDirection.InOut);
                 _currentProcess = Process.GetCurrentProcess();
@@ -244,10 +246,11 @@ namespace SulsimConverterGUI
                     _pipeClient.Connect();
 
                     var ipcPipe = new IPCHelper(_pipeClient);
-                    // Only the first argument is forwarded; any others are ignored.
+                    // Only the first argument is forwarded, as a full path, since the running
+                    // instance has its own working folder; any others are ignored.
                     if (e.Args.Length > 0)
                     {
-                        ipcPipe.WriteString(e.Args[0]);
+                        ipcPipe.WriteString(Path.GetFullPath(e.Args[0]));
                     }
                     else
                     {

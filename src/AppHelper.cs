@@ -106,6 +106,10 @@ namespace SulsimConverterGUI
             // preloaded instance and not counted. For example, one process with the event gives
             // false, and two give true.
             bool hasTurboProcess = EventWaitHandle.TryOpenExisting("Aspen HYSYS V12TurboStartEvent", out startEvent);
+            if (startEvent != null)
+            {
+                startEvent.Close();
+            }
 
             if (countOfCurrentUserProcess > (hasTurboProcess ? 1 : 0))
             {

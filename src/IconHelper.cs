@@ -17,8 +17,13 @@ namespace SulsimConverterGUI
         /// </summary>
         public static System.Windows.Media.ImageSource ToImageSource(this System.Drawing.Icon icon)
         {
-            // GetHbitmap creates a GDI bitmap handle that this method owns and must delete.
-            IntPtr bmpHandle = icon.ToBitmap().GetHbitmap();
+            // GetHbitmap creates a GDI bitmap handle that this method owns and must delete. The
+            // temporary bitmap it is made from is disposed at once.
+            IntPtr bmpHandle;
+            using (Bitmap bitmap = icon.ToBitmap())
+            {
+                bmpHandle = bitmap.GetHbitmap();
+            }
 
             System.Windows.Media.ImageSource returnSource =
                     System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bmpHandle,

@@ -99,8 +99,8 @@ namespace SulsimConverterGUI
         private bool _isStopButtonCanbeUsed = true;
 
         /// <summary>
-        /// Every target path converted to in this session; FilesOK refuses a target already listed
-        /// here.
+        /// Every target path written by a conversion in this session; FilesOK refuses a target
+        /// already listed here.
         /// </summary>
         private List<string> ConvertedFiles = new List<string>();
 
@@ -330,6 +330,14 @@ namespace SulsimConverterGUI
         /// </summary>
         private void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A failure inside DoConversion ends the run: it is logged and shown, and the
+            // simulator the run launched is closed.
+            if (e.Error != null)
+            {
+                DataLogger.WriteContentToLogFile(string.Format("Error occurred while converting. \r\nMessage: {0}\r\nStack trace: {1}", e.Error.Message, e.Error.StackTrace), true, PermissibleColor.Red);
+                ConverterCoreHelper.GetConverterCore().QuitHYSYSApplication();
+            }
+
             _convertButton.FontWeight = FontWeights.Normal;
             _convertButton.FontStyle = FontStyles.Normal;
             _taskBarItemInfo.ProgressState = TaskbarItemProgressState.Normal;
@@ -1076,7 +1084,8 @@ namespace SulsimConverterGUI
             // 得到当前 Active 的 Item
             FileInfo activeItem = myGrid.ActiveDataItem as FileInfo;
 
-            if (activeItem != null)
+            // The placeholder row stays, and no row is removed while a run walks the list.
+            if (activeItem != null && !activeItem.IsDumb && !IsConverting)
             {
 
                 FileCollection.Remove(activeItem);
@@ -1104,6 +1113,12 @@ namespace SulsimConverterGUI
         /// <returns></returns>
         private bool AddOrEditItem(DialogueMode dialogueMode)
         {
+            // Rows are neither added nor changed while a run walks the list.
+            if (IsConverting)
+            {
+                return false;
+            }
+
             // 如果初始提示行还存在，则去掉
             RemoveInitialPrompt();
 
@@ -1124,8 +1139,15 @@ namespace SulsimConverterGUI
                         Owner = this,
                         SourceFile = activeItem.SourcePath,
                         TargetFile = activeItem.TargetPath,
+                        EditedSourceFile = activeItem.SourcePath,
                     };
                 }
+            }
+
+            // Edit with no active row has nothing to edit.
+            if (dlg == null)
+            {
+                return false;
             }
 
             dlg.ShowDialog();
@@ -1145,7 +1167,7 @@ namespace SulsimConverterGUI
                     AddNewDataRow(dlg.SourceFile, dlg.TargetFile, dlg.CaseConvertType);
                 }
             }
-            else if (dialogueMode == DialogueMode.Edit)
+            else if (dialogueMode == DialogueMode.Edit && isAdded)
             {
                 // 得到当前 Active 的 Item
                 FileInfo activeItem = myGrid.ActiveDataItem as FileInfo;
@@ -1157,6 +1179,8 @@ namespace SulsimConverterGUI
 
                 if (activeItem != null)
                 {
+                    // The results are kept under the source path the row had before the edit.
+                    string oldSourcePath = activeItem.SourcePath;
                     activeItem.StatusId = 2;
                     activeItem.SourceName = Path.GetFileNameWithoutExtension(dlg.SourceFile);
                     activeItem.TargetName = Path.GetFileName(dlg.TargetFile);
@@ -1184,12 +1208,12 @@ namespace SulsimConverterGUI
 
                     if (converterCore != null)
                     {
-                        converterCore.RemoveConversionResult(activeItem.SourcePath);
+                        converterCore.RemoveConversionResult(oldSourcePath);
                     }
 
-                    if (GlobalConversionResultDic.ContainsKey(activeItem.SourcePath))
+                    if (GlobalConversionResultDic.ContainsKey(oldSourcePath))
                     {
-                        GlobalConversionResultDic.Remove(activeItem.SourcePath);
+                        GlobalConversionResultDic.Remove(oldSourcePath);
                     }
                 }
             }
@@ -1229,7 +1253,7 @@ namespace SulsimConverterGUI
         /// <param name="arg"></param>
         private void ExecuteAddMultiCommand(object arg)
         {
-            if (Settings.Default.EnableMultipleSelect)
+            if (Settings.Default.EnableMultipleSelect && !IsConverting)
             {
                 MultiSelectDialogue dlg = new MultiSelectDialogue(this);
                 if (dlg.ShowDialog().Value)
@@ -1320,9 +1344,15 @@ namespace SulsimConverterGUI
 
             ConversionResult result = converterCore.ConvertCaseToHYSYS(sourcePath, targetPath, conType);
 
-            ConvertedFiles.Add(targetPath);
+            // Only a target that was written is recorded, so a failed conversion can be retried to
+            // the same target after an edit.
+            if (result != ConversionResult.CriticalError)
+            {
+                ConvertedFiles.Add(targetPath);
+            }
 
-            if (result == ConversionResult.CriticalError)
+            // A success without a generated input is returned as an error below, and says so.
+            if (result == ConversionResult.CriticalError || (result == ConversionResult.Success && !inputGenerated))
             {
                 statusMsg = SulsimConverterResources.SulsimConverter_Error;
             }
@@ -1508,7 +1538,8 @@ namespace SulsimConverterGUI
         // Comined with XAML handler
         private void Window_Drop(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            // Files dropped during a run are ignored: the run walks the list and its count.
+            if (e.Data.GetDataPresent(DataFormats.FileDrop) && !IsConverting)
             {
                 // Note that you can have more than one file.
                 string[] droppedFiles = e.Data.GetData(DataFormats.FileDrop) as string[];
@@ -1557,6 +1588,12 @@ namespace SulsimConverterGUI
         /// </summary>
         public bool AddFile(string sourceFilePath, string targetFilePath, ConversionType conversionType)
         {
+            // Nothing is queued while a run walks the list.
+            if (IsConverting)
+            {
+                return false;
+            }
+
             bool fileIsAlreadyAdded = (FileCollection.FirstOrDefault(x => x.SourcePath == sourceFilePath) != null);
             if (!NewFileDialogue.IsInvalidSourceFilePath(sourceFilePath) && FileTypeCheckHelper.IsFileTypeSupported(sourceFilePath) && !fileIsAlreadyAdded)
             {

@@ -1,8 +1,10 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -217,9 +219,14 @@ namespace SulsimConverterGUI
                     if(!string.IsNullOrEmpty(TargetFolder))
                     {
                         // Example: source "plant.s71" with target folder "D:\out" gives
-                        // "D:\out\plant.hsc". Files that differ only in extension, such as "a.s71"
-                        // and "a.s70", both map to "a.hsc".
+                        // "D:\out\plant.hsc". Of files that differ only in extension, such as
+                        // "a.s71" and "a.s70", the first maps to "a.hsc" and the next keeps its
+                        // extension, "a.s70.hsc", so no target is written twice.
                         string targetFileTemp = Path.Combine(TargetFolder, string.Format("{0}.hsc", Path.GetFileNameWithoutExtension(fileInfo.Name)));
+                        if(TargetFiles.Contains(targetFileTemp, StringComparer.OrdinalIgnoreCase))
+                        {
+                            targetFileTemp = Path.Combine(TargetFolder, string.Format("{0}.hsc", fileInfo.Name));
+                        }
                         TargetFiles.Add(targetFileTemp);
                     }
                 }
@@ -266,6 +273,10 @@ namespace SulsimConverterGUI
                 foreach(string fileTemp in _sourceFilesInternal)
                 {
                     string targetFileTemp = Path.Combine(TargetFolder, string.Format("{0}.hsc", Path.GetFileNameWithoutExtension(fileTemp)));
+                    if(TargetFiles.Contains(targetFileTemp, StringComparer.OrdinalIgnoreCase))
+                    {
+                        targetFileTemp = Path.Combine(TargetFolder, string.Format("{0}.hsc", fileTemp));
+                    }
                     TargetFiles.Add(targetFileTemp);
                 }
 

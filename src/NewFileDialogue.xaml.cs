@@ -75,6 +75,11 @@ namespace SulsimConverterGUI
         public DialogueMode DialogueMode { get; set; }
 
         /// <summary>
+        /// In Edit mode, the source path of the entry being edited.
+        /// </summary>
+        public string EditedSourceFile { get; set; }
+
+        /// <summary>
         /// DataContext and the commands are set before InitializeComponent so the XAML bindings
         /// find them. The remembered folders are read afterwards and only affect later browse
         /// dialogs.
@@ -293,7 +298,7 @@ namespace SulsimConverterGUI
                         {
                             File.Delete(TargetFile);
                         }
-                        catch(IOException exception)
+                        catch(Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
                         {
                             CommonHelper.DataLogger.WriteContentToLogFile(string.Format("Error while delete file {0}\r\nMessage: {1}\r\nStack: {2}", TargetFile, exception.Message, exception.StackTrace), false, default(CommonHelper.PermissibleColor), true, true);
                             var mainWindow = CommonHelper.GlobalInstanceHelper.Resolve<Window>();
@@ -351,13 +356,13 @@ namespace SulsimConverterGUI
 
         private void ExecuteAddCommand(object arg)
         {
-            // In Edit mode the edited entry itself is one match, so more than one means another
-            // entry already uses this source. Duplicates in Add mode are already blocked by
-            // CanExecuteAddCommand.
+            // In Edit mode the edited entry itself is one match while its source is kept, so more
+            // than that means another entry already uses this source. Duplicates in Add mode are
+            // already blocked by CanExecuteAddCommand.
             if(DialogueMode == DialogueMode.Edit && _fileCollection.FileCollection.Where(x =>
                 {
                     return x.SourcePath == SourceFile;
-                }).Count() > 1)
+                }).Count() > (SourceFile == EditedSourceFile ? 1 : 0))
             {
                 string msgTemp = string.Format(CommonHelper.SulsimConverterResources.SulsimConverter_Error_FileWithSameNameHasAlreadyBeenAdded, System.IO.Path.GetFileName(SourceFile));
 

@@ -50,9 +50,11 @@ namespace SulsimConverterGUI
             _storyboard = new System.Windows.Media.Animation.Storyboard();
             
             doubleAnimation.RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever;
-            // The animation is started directly on the transform, so the control spins from the
-            // moment it is constructed.
-            rotateTransform.BeginAnimation(RotateTransform.AngleProperty, doubleAnimation);
+            // The storyboard turns the transform's angle, and IsRotate starts and stops it.
+            System.Windows.Media.Animation.Storyboard.SetTarget(doubleAnimation, this);
+            System.Windows.Media.Animation.Storyboard.SetTargetProperty(doubleAnimation,
+                new PropertyPath("(0).(1)", RenderTransformProperty, RotateTransform.AngleProperty));
+            _storyboard.Children.Add(doubleAnimation);
         }
 
         private void Start()
