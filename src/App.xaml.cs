@@ -23,8 +23,8 @@ namespace SulsimConverterGUI
         /// The version and user name are both part of the key. Each user, and each version, gets
         /// its own single instance and pipe.
         /// </summary>
-        private string _mutexName = string.Format("SulsimConverterV{0}_{1}", "38.0", Environment.UserName);
-        private readonly string _pipeName = string.Format("SulsimConverterV{0}_{1}_Pipe", "38.0", Environment.UserName);
+        private string _mutexName = string.Format("SulsimConverterV{0}_{1}", VersionHelper.InternalVersion, Environment.UserName);
+        private readonly string _pipeName = string.Format("SulsimConverterV{0}_{1}_Pipe", VersionHelper.InternalVersion, Environment.UserName);
 
         private IPCMessages _ipcMessage = new IPCMessages();
         private const Int32 SW_RESTORE = 9;

@@ -18,6 +18,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shell;
 using SulsimConverterCoreNamespace;
+using SulsimConverterGUI.Helpers;
 using SulsimConverterGUI.Properties;
 using AspenTech.HtmlHelp.StrongNameInvoke;
 
@@ -31,8 +32,7 @@ namespace SulsimConverterGUI
         #region Enums
 
         /// <summary>
-        /// Stored in FileInfo.StatusId as an int; the literal 2 used when rows are added or edited
-        /// equals Ongoing.
+        /// Stored in FileInfo.StatusId; rows that are added or edited start as Ongoing.
         /// </summary>
         public enum ConversionStatus
         {
@@ -228,7 +228,7 @@ namespace SulsimConverterGUI
 
                     uriHtmlHelpSite = htmlHelpPath;
                     htmlHelpSelfExtractor = GetHtmlHelpExtractor();
-                    htmlHelpMain.HtmlHelpInitWrap("Sulsim Converter", "V12", "38.0", htmlHelpPath, "Sulsim Converter", htmlHelpSelfExtractor, false);
+                    htmlHelpMain.HtmlHelpInitWrap("Sulsim Converter", VersionHelper.OutVersion, VersionHelper.InternalVersion, htmlHelpPath, "Sulsim Converter", htmlHelpSelfExtractor, false);
 
                 }
 
@@ -1023,7 +1023,7 @@ namespace SulsimConverterGUI
             FileInfo newItem = new FileInfo()
             {
                 IsDumb = false,
-                StatusId = 2,
+                StatusId = (int)ConversionStatus.Ongoing,
                 SourceName = Path.GetFileNameWithoutExtension(sourceFile),
                 TargetName = Path.GetFileName(targetFile),
                 SourcePath = sourceFile,
@@ -1061,7 +1061,7 @@ namespace SulsimConverterGUI
                 FileInfo newItem = new FileInfo()
                 {
                     IsDumb = false,
-                    StatusId = 2,
+                    StatusId = (int)ConversionStatus.Ongoing,
                     SourceName = Path.GetFileNameWithoutExtension(sourceFiles[i]),
                     TargetName = Path.GetFileName(targetFiles[i]),
                     SourcePath = sourceFiles[i],
@@ -1181,7 +1181,7 @@ namespace SulsimConverterGUI
                 {
                     // The results are kept under the source path the row had before the edit.
                     string oldSourcePath = activeItem.SourcePath;
-                    activeItem.StatusId = 2;
+                    activeItem.StatusId = (int)ConversionStatus.Ongoing;
                     activeItem.SourceName = Path.GetFileNameWithoutExtension(dlg.SourceFile);
                     activeItem.TargetName = Path.GetFileName(dlg.TargetFile);
                     activeItem.SourcePath = dlg.SourceFile;
