@@ -63,13 +63,13 @@ namespace SulsimConverterGUI
         private static extern Boolean OpenProcessToken(IntPtr processHandle, Int32 desiredAccess, ref IntPtr tokenHandle);
 
         [DllImport("advapi32", CharSet = CharSet.Auto, SetLastError = true)]
-        private static extern Boolean GetTokenInformation(IntPtr hToken, Int32 tokenInfoClass, IntPtr tokenInformation, UInt32 tokeInfoLength, ref UInt32 reqLength);
+        private static extern Boolean GetTokenInformation(IntPtr hToken, Int32 tokenInfoClass, IntPtr tokenInformation, UInt32 tokenInfoLength, ref UInt32 reqLength);
 
         [DllImport("kernel32", SetLastError = true)]
         private static extern Boolean CloseHandle(IntPtr handle);
 
         [DllImport("advapi32", SetLastError = true, CharSet = CharSet.Auto)]
-        private static extern Boolean LookupAccountSid(string systemName, IntPtr pSid, StringBuilder account, ref UInt32 coutOfName, StringBuilder domainName, ref UInt32 countOfdomainName, ref Int32 peUse);
+        private static extern Boolean LookupAccountSid(string systemName, IntPtr pSid, StringBuilder account, ref UInt32 countOfName, StringBuilder domainName, ref UInt32 countOfDomainName, ref Int32 peUse);
         #endregion
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace SulsimConverterGUI
         /// </summary>
         public static bool IsHYSYSProcessExist()
         {
-            String currentWindowsIdentify = WindowsIdentity.GetCurrent().Name;
+            String currentWindowsIdentity = WindowsIdentity.GetCurrent().Name;
 
             var processes = Process.GetProcessesByName("AspenHysys");
 
@@ -95,7 +95,7 @@ namespace SulsimConverterGUI
                     // null name never matches.
                     AppHelper.GetProcessUserName(process, out processUserName);
 
-                    if (String.Equals(currentWindowsIdentify, processUserName))
+                    if (String.Equals(currentWindowsIdentity, processUserName))
                     {
                         countOfCurrentUserProcess++;
                     }
@@ -124,7 +124,7 @@ namespace SulsimConverterGUI
         /// </summary>
         public static bool GetProcessUserName(Process process, out String processUserName)
         {
-            IntPtr processHandle = IntPtr.Zero;
+            IntPtr tokenHandle = IntPtr.Zero;
 
             processUserName = null;
 
@@ -132,7 +132,7 @@ namespace SulsimConverterGUI
             {
                 // Reading process.Handle can throw for processes this user cannot open. That
                 // exception is caught and logged below.
-                if (!OpenProcessToken(process.Handle, TOKEN_QUERY, ref processHandle))
+                if (!OpenProcessToken(process.Handle, TOKEN_QUERY, ref tokenHandle))
                 {
                     CommonHelper.DataLogger.WriteContentToLogFile(
                         String.Format("OpenProcessToken failed: {0}", Marshal.GetLastWin32Error()));
@@ -144,19 +144,19 @@ namespace SulsimConverterGUI
 
                 // This first call passes a zero-length buffer only to learn the required size, and
                 // is expected to fail with ERROR_INSUFFICIENT_BUFFER.
-                GetTokenInformation(processHandle, (Int32)TOKEN_INFO.TokenUser, IntPtr.Zero, 0, ref dwLength);
+                GetTokenInformation(tokenHandle, (Int32)TOKEN_INFO.TokenUser, IntPtr.Zero, 0, ref dwLength);
 
                 // Any other error means no size came back, so the method gives up and returns
                 // false.
                 if (Marshal.GetLastWin32Error() == ERROR_INSUFFICIENT_BUFFER)
                 {
-                    IntPtr dwSize = Marshal.AllocHGlobal((Int32)dwLength);
+                    IntPtr tokenInformation = Marshal.AllocHGlobal((Int32)dwLength);
 
-                    if (dwSize != IntPtr.Zero)
+                    if (tokenInformation != IntPtr.Zero)
                     {
-                        if (GetTokenInformation(processHandle, (Int32)TOKEN_INFO.TokenUser, dwSize, dwLength, ref dwLength))
+                        if (GetTokenInformation(tokenHandle, (Int32)TOKEN_INFO.TokenUser, tokenInformation, dwLength, ref dwLength))
                         {
-                            TOKEN_USER tokenUser = (TOKEN_USER)Marshal.PtrToStructure(dwSize, typeof(TOKEN_USER));
+                            TOKEN_USER tokenUser = (TOKEN_USER)Marshal.PtrToStructure(tokenInformation, typeof(TOKEN_USER));
 
                             // Both buffers hold MAX_PATH characters. The counts are passed in and
                             // may be updated by the call.
@@ -174,7 +174,7 @@ namespace SulsimConverterGUI
                         }
                     }
 
-                    Marshal.FreeHGlobal(dwSize);
+                    Marshal.FreeHGlobal(tokenInformation);
                     return true;
                 }
                 return false;
@@ -188,8 +188,8 @@ namespace SulsimConverterGUI
             {
                 // Runs on every path, including exceptions, so the token handle is always closed
                 // once it was opened.
-                if (processHandle != IntPtr.Zero)
-                    CloseHandle(processHandle);
+                if (tokenHandle != IntPtr.Zero)
+                    CloseHandle(tokenHandle);
             }
         }
     }

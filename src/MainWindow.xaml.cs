@@ -306,16 +306,16 @@ namespace SulsimConverterGUI
         private void UpdateTaskBarColor()
         {
             // 转换成功的总数
-            int count1 = GlobalConversionResultDic.Where(x => x.Value == ConversionResult.Success).Count();
+            int successCount = GlobalConversionResultDic.Where(x => x.Value == ConversionResult.Success).Count();
 
             // 转换有警告的总数
-            int count2 = GlobalConversionResultDic.Where(x => x.Value == ConversionResult.SucceedWithWarning).Count();
+            int warningCount = GlobalConversionResultDic.Where(x => x.Value == ConversionResult.SucceedWithWarning).Count();
 
-            if (count1 == 0 && count2 == 0)
+            if (successCount == 0 && warningCount == 0)
             {
                 _taskBarItemInfo.ProgressState = TaskbarItemProgressState.Error;
             }
-            else if (count1 < GlobalConversionResultDic.Count)
+            else if (successCount < GlobalConversionResultDic.Count)
             {
                 _taskBarItemInfo.ProgressState = TaskbarItemProgressState.Paused;
             }
@@ -598,8 +598,8 @@ namespace SulsimConverterGUI
             int failedUnits = 0;
             int noConvertedUnits = 0;
 
-            double cur = 0;
-            int percentDown = 0;
+            double finishedFiles = 0;
+            int percentDone = 0;
 
             for (int i = 0; i < FileCollection.Count; i++)
             {
@@ -751,10 +751,10 @@ namespace SulsimConverterGUI
                 );
 
                 // 通知进度改变
-                cur = cur + 1;
+                finishedFiles = finishedFiles + 1;
                 // For example, with 4 files queued the reported values are 25, 50, 75 and 100.
-                percentDown = (int)(cur / FilesNeedToConvert.Count * 100);
-                _backgroundWorker.ReportProgress(percentDown);
+                percentDone = (int)(finishedFiles / FilesNeedToConvert.Count * 100);
+                _backgroundWorker.ReportProgress(percentDone);
             }
 
             var span = DateTime.Now - now;

@@ -35,7 +35,7 @@ namespace SulsimConverterGUI
         private SulsimCommand _addThisConversionCommand;
 
         private string _statusOutput;
-        private ScrollBarVisibility _horizontalScrollBarVisibilit = ScrollBarVisibility.Auto;
+        private ScrollBarVisibility _horizontalScrollBarVisibility = ScrollBarVisibility.Auto;
 
         /// <summary>
         /// Initialize runs before InitializeComponent because the window is its own DataContext.
@@ -171,7 +171,7 @@ namespace SulsimConverterGUI
 
         public SulsimCommand AddThisConversionCommand => _addThisConversionCommand;
 
-        public IEnumerable StatusCollectio { get; set; }
+        public IEnumerable StatusCollection { get; set; }
 
         private bool CanExecuteBrowseSourceFolderCommand(object arg)
         {
@@ -222,12 +222,12 @@ namespace SulsimConverterGUI
                         // "D:\out\plant.hsc". Of files that differ only in extension, such as
                         // "a.s71" and "a.s70", the first maps to "a.hsc" and the next keeps its
                         // extension, "a.s70.hsc", so no target is written twice.
-                        string targetFileTemp = Path.Combine(TargetFolder, string.Format("{0}.hsc", Path.GetFileNameWithoutExtension(fileInfo.Name)));
-                        if(TargetFiles.Contains(targetFileTemp, StringComparer.OrdinalIgnoreCase))
+                        string targetFile = Path.Combine(TargetFolder, string.Format("{0}.hsc", Path.GetFileNameWithoutExtension(fileInfo.Name)));
+                        if(TargetFiles.Contains(targetFile, StringComparer.OrdinalIgnoreCase))
                         {
-                            targetFileTemp = Path.Combine(TargetFolder, string.Format("{0}.hsc", fileInfo.Name));
+                            targetFile = Path.Combine(TargetFolder, string.Format("{0}.hsc", fileInfo.Name));
                         }
-                        TargetFiles.Add(targetFileTemp);
+                        TargetFiles.Add(targetFile);
                     }
                 }
 
@@ -270,14 +270,14 @@ namespace SulsimConverterGUI
 
                 // Rebuilds every target from the stored bare names, so a target folder picked
                 // after the source folder still lines up one-to-one with SourceFiles.
-                foreach(string fileTemp in _sourceFilesInternal)
+                foreach(string sourceFileName in _sourceFilesInternal)
                 {
-                    string targetFileTemp = Path.Combine(TargetFolder, string.Format("{0}.hsc", Path.GetFileNameWithoutExtension(fileTemp)));
-                    if(TargetFiles.Contains(targetFileTemp, StringComparer.OrdinalIgnoreCase))
+                    string targetFile = Path.Combine(TargetFolder, string.Format("{0}.hsc", Path.GetFileNameWithoutExtension(sourceFileName)));
+                    if(TargetFiles.Contains(targetFile, StringComparer.OrdinalIgnoreCase))
                     {
-                        targetFileTemp = Path.Combine(TargetFolder, string.Format("{0}.hsc", fileTemp));
+                        targetFile = Path.Combine(TargetFolder, string.Format("{0}.hsc", sourceFileName));
                     }
-                    TargetFiles.Add(targetFileTemp);
+                    TargetFiles.Add(targetFile);
                 }
 
                 UpdateCommandAndStatus();
@@ -324,10 +324,10 @@ namespace SulsimConverterGUI
 
         public ScrollBarVisibility HorizontalScrollBarVisibility
         {
-            get => _horizontalScrollBarVisibilit;
+            get => _horizontalScrollBarVisibility;
             set
             {
-                _horizontalScrollBarVisibilit = value;
+                _horizontalScrollBarVisibility = value;
                 NotifyPropertyChanged(nameof(HorizontalScrollBarVisibility));
             }
         }

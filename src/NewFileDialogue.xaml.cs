@@ -17,8 +17,8 @@ namespace SulsimConverterGUI
     public partial class NewFileDialogue : Window, INotifyPropertyChanged
     {
         private readonly SulsimCommand _addCommand;
-        private SulsimCommand _openCommand1;
-        private SulsimCommand _openCommand2;
+        private SulsimCommand _openSourceCommand;
+        private SulsimCommand _openTargetCommand;
         private const string _configFileName = "SulsimConverterConfig.ini";
         private IFileCollection _fileCollection;
         private string _conversionButtonText;
@@ -29,14 +29,14 @@ namespace SulsimConverterGUI
         public bool Added { get; private set; }
         public ICommand AddCommand => _addCommand;
         
-        public ICommand OpenCommand1 => _openCommand1;
+        public ICommand OpenSourceCommand => _openSourceCommand;
         
-        public ICommand OpenCommand2 => _openCommand2;
+        public ICommand OpenTargetCommand => _openTargetCommand;
 
         private string _sourceFile;
         private string _targetFile;
-        public string _dir1;
-        public string _dir2;
+        public string _sourceDirectory;
+        public string _targetDirectory;
         private bool _isInvalidSourceFilePath;
         private bool _isInvalidTargetFilePath;
         private bool _isFileAlreadyAdded;
@@ -103,30 +103,30 @@ namespace SulsimConverterGUI
 
             _fileCollection = fileCollection;
             _addCommand = new SulsimCommand(ExecuteAddCommand, CanExecuteAddCommand);
-            _openCommand1 = new SulsimCommand(ExecuteOpenCommand1, CanExecuteOpenCommand1);
-            _openCommand2 = new SulsimCommand(ExecuteOpenCommand2, CanExecuteOpenCommand2);
+            _openSourceCommand = new SulsimCommand(ExecuteOpenSourceCommand, CanExecuteOpenSourceCommand);
+            _openTargetCommand = new SulsimCommand(ExecuteOpenTargetCommand, CanExecuteOpenTargetCommand);
 
             InitializeComponent();
-            ScanConfigFile(ref _dir1, ref _dir2);
+            ScanConfigFile(ref _sourceDirectory, ref _targetDirectory);
             btnSource.Focus();
         }
 
-        private void ExecuteOpenCommand1(object obj)
+        private void ExecuteOpenSourceCommand(object obj)
         {
             btnSource_Click(this, new RoutedEventArgs());
         }
 
-        private bool CanExecuteOpenCommand1(object arg)
+        private bool CanExecuteOpenSourceCommand(object arg)
         {
             return true;
         }
 
-        private void ExecuteOpenCommand2(object obj)
+        private void ExecuteOpenTargetCommand(object obj)
         {
             btnTarget_Click(this, new RoutedEventArgs());
         }
 
-        private bool CanExecuteOpenCommand2(object arg)
+        private bool CanExecuteOpenTargetCommand(object arg)
         {
             return true;
         }
@@ -177,19 +177,19 @@ namespace SulsimConverterGUI
         /// target folder. Both folders are passed so that saving one keeps the other. Write errors
         /// are ignored, and the folders are then remembered in memory only.
         /// </summary>
-        private void SaveConfigFile(string Dir1, string Dir2)
+        private void SaveConfigFile(string sourceDirectory, string targetDirectory)
         {
             // The config file sits beside the executable, e.g.
             // "C:\Tool\SulsimConverterConfig.ini".
-            string str1 = string.Format("{0}{1}{2}", System.Windows.Forms.Application.StartupPath, Path.DirectorySeparatorChar, _configFileName);
+            string configFilePath = string.Format("{0}{1}{2}", System.Windows.Forms.Application.StartupPath, Path.DirectorySeparatorChar, _configFileName);
 
             try
             {
-                using(StreamWriter file = new StreamWriter(str1))
+                using(StreamWriter file = new StreamWriter(configFilePath))
                 {
                     file.WriteLine("This file stores the last used directories for Sulsim Converter GUI");
-                    file.WriteLine(Dir1);
-                    file.WriteLine(Dir2);
+                    file.WriteLine(sourceDirectory);
+                    file.WriteLine(targetDirectory);
                 }
             }
             catch{ }
@@ -200,21 +200,21 @@ namespace SulsimConverterGUI
         /// line reads as null, and Directory.Exists(null) is false, so the browse dialogs fall back
         /// to RestoreDirectory. Read errors are ignored.
         /// </summary>
-        private void ScanConfigFile(ref string Dir1, ref string Dir2)
+        private void ScanConfigFile(ref string sourceDirectory, ref string targetDirectory)
         {
-            string str1 = string.Format("{0}{1}{2}", System.Windows.Forms.Application.StartupPath, Path.DirectorySeparatorChar, _configFileName);
-            if(!File.Exists(str1))
+            string configFilePath = string.Format("{0}{1}{2}", System.Windows.Forms.Application.StartupPath, Path.DirectorySeparatorChar, _configFileName);
+            if(!File.Exists(configFilePath))
             {
                 return;
             }
 
             try
             {
-                using(StreamReader file = new StreamReader(str1))
+                using(StreamReader file = new StreamReader(configFilePath))
                 {
                     file.ReadLine();
-                    Dir1 = file.ReadLine();
-                    Dir2 = file.ReadLine();
+                    sourceDirectory = file.ReadLine();
+                    targetDirectory = file.ReadLine();
                 }
             }
             catch
@@ -231,9 +231,9 @@ namespace SulsimConverterGUI
                 FilterIndex = 1,
                 Multiselect = false
             };
-            if (Directory.Exists(_dir1))
+            if (Directory.Exists(_sourceDirectory))
             {
-                openFileDialog.InitialDirectory = _dir1;
+                openFileDialog.InitialDirectory = _sourceDirectory;
             }
             else
             {
@@ -251,9 +251,9 @@ namespace SulsimConverterGUI
                     TargetFile = "";
                 }
 
-                _dir1 = Path.GetDirectoryName(SourceFile);
+                _sourceDirectory = Path.GetDirectoryName(SourceFile);
 
-                SaveConfigFile(_dir1, _dir2);
+                SaveConfigFile(_sourceDirectory, _targetDirectory);
 
                 btnTarget.Focus();
                 UpdateCommand();
@@ -268,9 +268,9 @@ namespace SulsimConverterGUI
                 FilterIndex = 1
             };
 
-            if(Directory.Exists(_dir2))
+            if(Directory.Exists(_targetDirectory))
             {
-                saveFileDialog.InitialDirectory = _dir2;
+                saveFileDialog.InitialDirectory = _targetDirectory;
             }
             else
             {
@@ -330,9 +330,9 @@ namespace SulsimConverterGUI
                     CaseConvertType = CommonHelper.ConversionType.File2SRUTemplate;
                 }
 
-                _dir2 = Path.GetDirectoryName(TargetFile);
+                _targetDirectory = Path.GetDirectoryName(TargetFile);
 
-                SaveConfigFile(_dir1, _dir2);
+                SaveConfigFile(_sourceDirectory, _targetDirectory);
 
                 UpdateCommand();
                 btnAdd.Focus();
@@ -364,9 +364,9 @@ namespace SulsimConverterGUI
                     return x.SourcePath == SourceFile;
                 }).Count() > (SourceFile == EditedSourceFile ? 1 : 0))
             {
-                string msgTemp = string.Format(CommonHelper.SulsimConverterResources.SulsimConverter_Error_FileWithSameNameHasAlreadyBeenAdded, System.IO.Path.GetFileName(SourceFile));
+                string message = string.Format(CommonHelper.SulsimConverterResources.SulsimConverter_Error_FileWithSameNameHasAlreadyBeenAdded, System.IO.Path.GetFileName(SourceFile));
 
-                MessageBox.Show(Owner, msgTemp, CommonHelper.SulsimConverterResources.SulsimConverter_Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                MessageBox.Show(Owner, message, CommonHelper.SulsimConverterResources.SulsimConverter_Error, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
                 return;
             }
 
@@ -384,8 +384,8 @@ namespace SulsimConverterGUI
                 {
                     messageOutput.OutputMessage(string.Format(CommonHelper.SulsimConverterResources.SulsimConverter_SourceFileSelected, SourceFile));
                     messageOutput.OutputMessage(string.Format(CommonHelper.SulsimConverterResources.SulsimConverter_TargetFileSelected, TargetFile));
-                    string oprString = this.DialogueMode == DialogueMode.Add ? CommonHelper.SulsimConverterResources.SulsimConverter_ConversionAddSuccessfully : CommonHelper.SulsimConverterResources.SulsimConverter_ConversionEditSuccessfully;
-                    messageOutput.OutputMessage(string.Format(CommonHelper.SulsimConverterResources.SulsimConverter_ConversionTypeIs, CaseConvertType.ToString()) + ", " + oprString, CommonHelper.PermissibleColor.Success);
+                    string operationText = this.DialogueMode == DialogueMode.Add ? CommonHelper.SulsimConverterResources.SulsimConverter_ConversionAddSuccessfully : CommonHelper.SulsimConverterResources.SulsimConverter_ConversionEditSuccessfully;
+                    messageOutput.OutputMessage(string.Format(CommonHelper.SulsimConverterResources.SulsimConverter_ConversionTypeIs, CaseConvertType.ToString()) + ", " + operationText, CommonHelper.PermissibleColor.Success);
                 }
 
                 Close();
@@ -515,9 +515,9 @@ namespace SulsimConverterGUI
                 return;
             }
 
-            FormattedText formatedText = new FormattedText(txtEditor.Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface(txtEditor.FontFamily.ToString()), txtEditor.FontSize, txtEditor.Foreground);
+            FormattedText formattedText = new FormattedText(txtEditor.Text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface(txtEditor.FontFamily.ToString()), txtEditor.FontSize, txtEditor.Foreground);
 
-            if(formatedText.Width < txtEditor.ActualWidth - 8)
+            if(formattedText.Width < txtEditor.ActualWidth - 8)
             {
                 txtEditor.ToolTip = null;
             }
@@ -539,9 +539,9 @@ namespace SulsimConverterGUI
                     return;
                 }
 
-                XamTextEditor xte = sender as XamTextEditor;
+                XamTextEditor txtEditor = sender as XamTextEditor;
 
-                xte.EndEditMode(true, true);
+                txtEditor.EndEditMode(true, true);
             }
             return;
         }

@@ -21,16 +21,16 @@ namespace SulsimConverterGUI
 			int count = VisualTreeHelper.GetChildrenCount(node);
 			for (var i = 0; i < count; i++)
 			{
-				var oo = VisualTreeHelper.GetChild(node, i);
-				if (oo is T == false)
+				var child = VisualTreeHelper.GetChild(node, i);
+				if (child is T == false)
 				{
-					result = FindChild<T>(oo);
+					result = FindChild<T>(child);
 					if (result == null)
 						continue;
 					break;
 				}
 
-				result = (T)oo;
+				result = (T)child;
 				break;
 			}
 
@@ -49,16 +49,16 @@ namespace SulsimConverterGUI
 			int count = VisualTreeHelper.GetChildrenCount(node);
 			for (var i = 0; i < count; i++)
 			{
-				var oo = VisualTreeHelper.GetChild(node, i);
-				if (oo is T == false || (oo as FrameworkElement).Name != childName)
+				var child = VisualTreeHelper.GetChild(node, i);
+				if (child is T == false || (child as FrameworkElement).Name != childName)
 				{
-					result = FindChild<T>(oo, childName);
+					result = FindChild<T>(child, childName);
 					if (result == null || (result as FrameworkElement).Name != childName)
 						continue;
 					break;
 				}
 
-				result = (T)oo;
+				result = (T)child;
 				break;
 			}
 

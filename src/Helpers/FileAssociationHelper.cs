@@ -36,39 +36,39 @@ namespace SulsimConverterGUI.Helpers
                 softwareKey.CreateSubKey("Classes");
                 RegistryKey classKey = softwareKey.OpenSubKey("Classes", true);
                 classKey.CreateSubKey(fileExtension);
-                RegistryKey commandKey5 = classKey.OpenSubKey(fileExtension, true);
-                commandKey5.SetValue("", ApplicationName);
-                commandKey5.Close();
+                RegistryKey extensionKey = classKey.OpenSubKey(fileExtension, true);
+                extensionKey.SetValue("", ApplicationName);
+                extensionKey.Close();
 
-                RegistryKey softwareKey1 = Registry.LocalMachine.OpenSubKey("Software", true);
-                softwareKey1.CreateSubKey("Classes");
-                RegistryKey classKey1 = softwareKey1.OpenSubKey("Classes", true);
-                classKey1.CreateSubKey(ApplicationName);
-                RegistryKey commandKey1 = classKey1.OpenSubKey(ApplicationName, true);
-                commandKey1.CreateSubKey("DefaultIcon");
-                RegistryKey commandKey2 = commandKey1.OpenSubKey("DefaultIcon", true);
+                RegistryKey iconSoftwareKey = Registry.LocalMachine.OpenSubKey("Software", true);
+                iconSoftwareKey.CreateSubKey("Classes");
+                RegistryKey iconClassKey = iconSoftwareKey.OpenSubKey("Classes", true);
+                iconClassKey.CreateSubKey(ApplicationName);
+                RegistryKey iconProgIdKey = iconClassKey.OpenSubKey(ApplicationName, true);
+                iconProgIdKey.CreateSubKey("DefaultIcon");
+                RegistryKey defaultIconKey = iconProgIdKey.OpenSubKey("DefaultIcon", true);
 
                 // Built from the AppDomain base folder and application name, so the path follows
                 // wherever the executable is run from.
                 var executablePath = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, AppDomain.CurrentDomain.SetupInformation.ApplicationName);
                 // Interpolating {0} puts the literal index 0 after the comma, giving "path, 0".
                 var iconLocation = $"{executablePath}, {0}"; // icon index 0
-                commandKey2.SetValue("", iconLocation);
-                commandKey2.Close();
+                defaultIconKey.SetValue("", iconLocation);
+                defaultIconKey.Close();
 
-                RegistryKey softwareKey2 = Registry.LocalMachine.OpenSubKey("Software", true);
-                softwareKey2.CreateSubKey("Classes");
-                RegistryKey classKey2 = softwareKey2.OpenSubKey("Classes", true);
-                classKey2.CreateSubKey(ApplicationName);
-                RegistryKey commandKey3 = classKey2.OpenSubKey(ApplicationName, true);
-                commandKey3.CreateSubKey("shell");
-                RegistryKey commandKey6 = commandKey3.OpenSubKey("shell", true);
-                commandKey6.CreateSubKey("open");
-                RegistryKey commandKey4 = commandKey6.OpenSubKey("open", true);
-                commandKey4.CreateSubKey("command");
-                RegistryKey commandKey7 = commandKey4.OpenSubKey("command", true);
-                commandKey7.SetValue("", "\"" + executablePath + "\" \"%1\""); // put in quotes so the command can handle path names with whitespaces
-                commandKey7.Close();
+                RegistryKey shellSoftwareKey = Registry.LocalMachine.OpenSubKey("Software", true);
+                shellSoftwareKey.CreateSubKey("Classes");
+                RegistryKey shellClassKey = shellSoftwareKey.OpenSubKey("Classes", true);
+                shellClassKey.CreateSubKey(ApplicationName);
+                RegistryKey shellProgIdKey = shellClassKey.OpenSubKey(ApplicationName, true);
+                shellProgIdKey.CreateSubKey("shell");
+                RegistryKey shellKey = shellProgIdKey.OpenSubKey("shell", true);
+                shellKey.CreateSubKey("open");
+                RegistryKey openKey = shellKey.OpenSubKey("open", true);
+                openKey.CreateSubKey("command");
+                RegistryKey commandKey = openKey.OpenSubKey("command", true);
+                commandKey.SetValue("", "\"" + executablePath + "\" \"%1\""); // put in quotes so the command can handle path names with whitespaces
+                commandKey.Close();
             }
             // Tells the shell associations changed so icons and open handlers refresh without a
             // logoff.
@@ -95,11 +95,11 @@ namespace SulsimConverterGUI.Helpers
                 }
             }
             //the program may no longer exist, then it's better to remove the file association entirely
-            RegistryKey classKey1 = Registry.LocalMachine.OpenSubKey("Software", true);
-            classKey1 = classKey1.OpenSubKey("Classes", true);
+            RegistryKey classesKey = Registry.LocalMachine.OpenSubKey("Software", true);
+            classesKey = classesKey.OpenSubKey("Classes", true);
             // DeleteSubKeyTree throws if the key is absent, hence the check first.
-            if(classKey1.OpenSubKey(ApplicationName)!=null)
-                classKey1.DeleteSubKeyTree(ApplicationName);
+            if(classesKey.OpenSubKey(ApplicationName)!=null)
+                classesKey.DeleteSubKeyTree(ApplicationName);
             SHChangeNotify(0x08000000, 0x0000, IntPtr.Zero, IntPtr.Zero);
             return true;
         }
