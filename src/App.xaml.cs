@@ -114,7 +114,7 @@ namespace SulsimConverterGUI
                         {
                             if (FileTypeCheckHelper.IsFileTypeSupported(pipeMessage))
                             {
-                                ConversionType caseconvertType = ConversionType.AspenHInHSC;
+                                ConversionType caseConvertType = ConversionType.AspenHInHSC;
                                 bool willConvert = true;
 
                                 // The target sits beside the source with its last extension
@@ -125,18 +125,18 @@ namespace SulsimConverterGUI
                                 {
                                     // An existing target switches to the overwrite type. Answering
                                     // No, which is also the default button, skips the file.
-                                    caseconvertType = ConversionType.overwriteHYSYSHSC;
+                                    caseConvertType = ConversionType.overwriteHYSYSHSC;
                                     if (MessageBox.Show(SulsimConverterResources.SulsimConverter_Warning_HYSYSCaseExists, SulsimConverterResources.SulsimConverter_Warning,
                                     MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No) == MessageBoxResult.No)
                                         willConvert = false;
                                 }
 
                                 // A null resolve drops the request.
-                                IFileAdd IFileAdd = GlobalInstanceHelper.Resolve<IFileAdd>();
+                                IFileAdd fileAdd = GlobalInstanceHelper.Resolve<IFileAdd>();
 
-                                if (IFileAdd != null && willConvert)
+                                if (fileAdd != null && willConvert)
                                 {
-                                    IFileAdd.AddFile(pipeMessage, targetFile, caseconvertType);
+                                    fileAdd.AddFile(pipeMessage, targetFile, caseConvertType);
                                 }
                             }
                         }

@@ -10,18 +10,18 @@ namespace SulsimConverterGUI
     public class FileInfo : INotifyPropertyChanged
     {
         #region Private
-        private bool _IsDumb;
+        private bool _isDumb;
         private string _sourceName;
         private string _sourcePath;
         private string _targetName;
         private string _targetPath;
-        private string m_status;
+        private string _status;
         /// <summary>
         /// Starts empty, not null, so bindings and comparisons see a string from the first read.
         /// </summary>
-        private string m_Notes = string.Empty;
-        private byte m_statusId;
-        private byte m_ColorId;
+        private string _notes = string.Empty;
+        private byte _statusId;
+        private byte _colorId;
         private bool _isConverting;
         #endregion
 
@@ -29,15 +29,15 @@ namespace SulsimConverterGUI
 
         public bool IsDumb
         {
-            get { return _IsDumb; }
+            get { return _isDumb; }
             set
             {
                 // IsDumb, Status, StatusId, ColorId and Notes notify only on a real change. The
                 // name, path and IsConverting setters notify on every assignment, even when the
                 // value is unchanged.
-                if (_IsDumb != value)
+                if (_isDumb != value)
                 {
-                    _IsDumb = value;
+                    _isDumb = value;
                     NotifyPropertyChanged("IsDumb");
                 }
             }
@@ -99,15 +99,15 @@ namespace SulsimConverterGUI
         {
             set
             {
-                if (m_status != value)
+                if (_status != value)
                 {
-                    m_status = value;
+                    _status = value;
                     this.NotifyPropertyChanged("Status");
                 }
             }
             get
             {
-                return m_status;
+                return _status;
             }
         }
 
@@ -115,15 +115,15 @@ namespace SulsimConverterGUI
         {
             set
             {
-                if (m_statusId != value)
+                if (_statusId != value)
                 {
-                    m_statusId = value;
+                    _statusId = value;
                     NotifyPropertyChanged("StatusId");
                 }
             }
             get
             {
-                return m_statusId;
+                return _statusId;
             }
         }
 
@@ -131,30 +131,30 @@ namespace SulsimConverterGUI
         {
             set
             {
-                if (m_ColorId != value)
+                if (_colorId != value)
                 {
-                    m_ColorId = value;
+                    _colorId = value;
                     NotifyPropertyChanged("ColorId");
                 }
             }
             get
             {
-                return m_ColorId;
+                return _colorId;
             }
         }
         public string Notes
         {
             set
             {
-                if (m_Notes != value)
+                if (_notes != value)
                 {
-                    m_Notes = value;
+                    _notes = value;
                     NotifyPropertyChanged("Notes");
                 }
             }
             get
             {
-                return m_Notes;
+                return _notes;
             }
         }
 

@@ -46,7 +46,7 @@ namespace SulsimConverterGUI
         #region Global Variables
 
         private List<FileInfo> _filesNeedToConvert = new List<FileInfo>();
-        private ObservableCollection<FileInfo> m_collection;
+        private ObservableCollection<FileInfo> _collection;
         private bool _addCaseFromCommandArgs = false;
         private SulsimCommand _convertCommand;
         private SulsimCommand _openHelpCommand;
@@ -61,7 +61,7 @@ namespace SulsimConverterGUI
         private int _failedConversion = 0;
         private int _warningConversion = 0;
 
-        private double _totalElpasedTime;
+        private double _totalElapsedTime;
         private string _statusText = string.Empty;
         /// <summary>
         /// System.Timers.Timer raises Elapsed off the UI thread, which is why DoAnimation
@@ -102,7 +102,7 @@ namespace SulsimConverterGUI
         /// Every target path written by a conversion in this session; FilesOK refuses a target
         /// already listed here.
         /// </summary>
-        private List<string> ConvertedFiles = new List<string>();
+        private List<string> _convertedFiles = new List<string>();
 
         /// <summary>
         /// Keyed by source path. It holds results from every run in the session and drives the
@@ -120,8 +120,8 @@ namespace SulsimConverterGUI
 
         public ObservableCollection<FileInfo> FileCollection
         {
-            get { return m_collection; }
-            set { m_collection = value; }
+            get { return _collection; }
+            set { _collection = value; }
         }
 
         private List<FileInfo> FilesNeedToConvert
@@ -428,7 +428,7 @@ namespace SulsimConverterGUI
 
         protected override void OnClosed(EventArgs e)
         {
-            DataLogger.WriteContentToLogFile(string.Format("Summary: Total {0} files converted, {1} succeed, {2} failed, {3} warning with total elapased time: {4} s", _fileIndex, _successConversion, _failedConversion, _warningConversion, _totalElpasedTime), true, PermissibleColor.Black, true, true);
+            DataLogger.WriteContentToLogFile(string.Format("Summary: Total {0} files converted, {1} succeed, {2} failed, {3} warning with total elapased time: {4} s", _fileIndex, _successConversion, _failedConversion, _warningConversion, _totalElapsedTime), true, PermissibleColor.Black, true, true);
             DataLogger.WriteContentToLogFile("Application close", false, PermissibleColor.Black, true, true);
             DataLogger.CloseLogFile();
             base.OnClosed(e);
@@ -758,7 +758,7 @@ namespace SulsimConverterGUI
             }
 
             var span = DateTime.Now - now;
-            _totalElpasedTime += span.TotalSeconds;
+            _totalElapsedTime += span.TotalSeconds;
 
             DataLogger.WriteContentToLogFile(
                 string.Format(SulsimConverterResources.SulsimConverter_CurrentConversionElapsedTime,
@@ -987,9 +987,9 @@ namespace SulsimConverterGUI
         /// </summary>
         private void BuildDataSource()
         {
-            if (m_collection == null)
+            if (_collection == null)
             {
-                m_collection = new ObservableCollection<FileInfo>();
+                _collection = new ObservableCollection<FileInfo>();
             }
             else
             {
@@ -1348,7 +1348,7 @@ namespace SulsimConverterGUI
             // the same target after an edit.
             if (result != ConversionResult.CriticalError)
             {
-                ConvertedFiles.Add(targetPath);
+                _convertedFiles.Add(targetPath);
             }
 
             // A success without a generated input is returned as an error below, and says so.
@@ -1397,7 +1397,7 @@ namespace SulsimConverterGUI
                 return true;
             }
 
-            if (ConvertedFiles.Contains(targetPath))
+            if (_convertedFiles.Contains(targetPath))
             {
                 statusMsg = "Target file already exist " + targetPath;
                 return false;

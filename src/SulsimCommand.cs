@@ -11,7 +11,7 @@ namespace SulsimConverterGUI
     {
         #region Private Fields
         private readonly Action<object> _execute;
-        private readonly Predicate<object> _canexecute;
+        private readonly Predicate<object> _canExecute;
         #endregion
 
         #region Constructor
@@ -21,16 +21,16 @@ namespace SulsimConverterGUI
         public SulsimCommand(Action<object> execute)
         {
             _execute = execute;
-            _canexecute = null;
+            _canExecute = null;
         }
 
         /// <summary>
         /// Generic command with an execute predicate
         /// </summary>
-        public SulsimCommand(Action<object> execute, Predicate<object> canexecute)
+        public SulsimCommand(Action<object> execute, Predicate<object> canExecute)
         {
             _execute = execute;
-            _canexecute = canexecute;
+            _canExecute = canExecute;
         }
 
         #endregion
@@ -40,7 +40,7 @@ namespace SulsimConverterGUI
         public bool CanExecute(object parameter)
         {
             // With no predicate, the command is always enabled.
-            return _canexecute == null ? true : _canexecute(parameter);
+            return _canExecute == null ? true : _canExecute(parameter);
         }
 
 #pragma warning disable 67
