@@ -17,9 +17,8 @@ namespace SulsimConverterGUI
             // Matching is exact and case-sensitive against f.Extension, so pass every spelling you
             // need, e.g. ".s71" and ".S71". Only the top directory is searched, and the result is
             // enumerated lazily.
-            IEnumerable<System.IO.FileInfo> files = dir.EnumerateFiles().Where(f =>
+            return dir.EnumerateFiles().Where(f =>
                 extensions.Contains(f.Extension));
-            return files;
         }
     }
 }

@@ -485,8 +485,7 @@ namespace SulsimConverterGUI
         private string RenameFileExt(string sourceFile)
         {
             int pos = sourceFile.LastIndexOf(".");
-            string targetFile = sourceFile.Remove(pos, sourceFile.Length - pos) + ".hsc";
-            return targetFile;
+            return sourceFile.Remove(pos, sourceFile.Length - pos) + ".hsc";
         }
 
         public SulsimCommand ConvertCommand
@@ -530,8 +529,7 @@ namespace SulsimConverterGUI
             UpdateFilesNeedToConvertList();
             UpdateCommandAndStatus();
 
-            Cursor cursor = Cursors.Wait;
-            Mouse.OverrideCursor = cursor;
+            Mouse.OverrideCursor = Cursors.Wait;
 
             _backgroundWorker.RunWorkerAsync();
         }
@@ -640,8 +638,7 @@ namespace SulsimConverterGUI
                 DataLogger.WriteContentToLogFile(
                     string.Format(SulsimConverterResources.SulsimConverter_SourceTarget, item.SourceName, item.TargetName));
 
-                //1) start HYSYSApplication if it is not lauched, A) InitHYSYSApp Initalized the HYSYSApplication instance
-                // LaunchHYSYSApplication launches the Hysys GUI front-end to it.
+                // The simulator is started for the first file that needs it.
                 if (!converterCore.IsHYSYSLaunched)
                 {
                     DateTime launchTime = DateTime.Now;
@@ -660,7 +657,7 @@ namespace SulsimConverterGUI
                     DataLogger.WriteContentToLogFile(string.Format(SulsimConverterResources.SulsimConverter_LaunchHYSYStake, timeSpanCost.TotalSeconds.ToString()));
                 }
 
-                // 2) Conversion 1, Start conversions:
+                // Convert the file.
                 string statusMsg = string.Empty;
                 ConversionResult retVal = ConvertCaseFile(
                     converterCore, item.SourcePath, item.TargetPath,
@@ -1558,8 +1555,7 @@ namespace SulsimConverterGUI
                             AddNewDataRow(file, targetFile, ConversionType.EmbeddedNew);
                             OutputMessage(string.Format(SulsimConverterResources.SulsimConverter_SourceFileSelected, file));
                             OutputMessage(string.Format(SulsimConverterResources.SulsimConverter_TargetFileSelected, targetFile));
-                            string conversionTypeInfo = SulsimConverterResources.SulsimConverter_NewCase;
-                            OutputMessage(string.Format(SulsimConverterResources.SulsimConverter_ConversionTypeIs, conversionTypeInfo) + ", " + SulsimConverterResources.SulsimConverter_ConversionAddSuccessfully, PermissibleColor.Green);
+                            OutputMessage(string.Format(SulsimConverterResources.SulsimConverter_ConversionTypeIs, SulsimConverterResources.SulsimConverter_NewCase) + ", " + SulsimConverterResources.SulsimConverter_ConversionAddSuccessfully, PermissibleColor.Green);
                             // Scroll Grid to last row to leave XAML code unchanged
                             myGrid.ScrollInfo.ScrollOwner.ScrollToEnd();
                         }
@@ -1603,8 +1599,7 @@ namespace SulsimConverterGUI
                         RemoveInitialPrompt();
                         OutputMessage(string.Format(SulsimConverterResources.SulsimConverter_SourceFileSelected, sourceFilePath));
                         OutputMessage(string.Format(SulsimConverterResources.SulsimConverter_TargetFileSelected, targetFilePath));
-                        string conversionTypeInfo = SulsimConverterResources.SulsimConverter_NewCase;
-                        OutputMessage(string.Format(SulsimConverterResources.SulsimConverter_ConversionTypeIs, conversionTypeInfo) + ", " + SulsimConverterResources.SulsimConverter_ConversionAddSuccessfully, PermissibleColor.Green);
+                        OutputMessage(string.Format(SulsimConverterResources.SulsimConverter_ConversionTypeIs, SulsimConverterResources.SulsimConverter_NewCase) + ", " + SulsimConverterResources.SulsimConverter_ConversionAddSuccessfully, PermissibleColor.Green);
                         // Scroll Grid to last row to leave XAML code unchanged
                         myGrid.ScrollInfo.ScrollOwner.ScrollToEnd();
                         UpdateCommandAndStatus();
