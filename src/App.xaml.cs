@@ -121,7 +121,7 @@ namespace SulsimConverterGUI
                                 // replaced, e.g. "C:\cases\plant.case" becomes
                                 // "C:\cases\plant.hsc".
                                 string targetFile = RenameFileExt(pipeMessage);
-                                if (checkIfFileExists(targetFile))
+                                if (CheckIfFileExists(targetFile))
                                 {
                                     // An existing target switches to the overwrite type. Answering
                                     // No, which is also the default button, skips the file.
@@ -162,7 +162,7 @@ namespace SulsimConverterGUI
                 }
             }
         }
-        private bool checkIfFileExists(string hysysFilePath)
+        private bool CheckIfFileExists(string hysysFilePath)
         {
             if (File.Exists(hysysFilePath))
                 return true;

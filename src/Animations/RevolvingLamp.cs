@@ -160,7 +160,7 @@ namespace SulsimConverterGUI.Animations
             // 300 ms per frame, created disabled; UpdateTimerStatus enables it only once loaded
             // and running.
             _timer = new DispatcherTimer(new TimeSpan(0, 0, 0, 0, 300),
-                DispatcherPriority.Normal, this._timer_tick,
+                DispatcherPriority.Normal, this.Timer_Tick,
                 Dispatcher)
             {
                 IsEnabled = false
@@ -203,7 +203,7 @@ namespace SulsimConverterGUI.Animations
         /// Each word is shown with 0 to 3 dots, 4 frames per word. For "A,B": frames 0-3 show "A"
         /// to "A...", 4-7 show "B" to "B...", then wrap.
         /// </summary>
-        private void _timer_tick(Object sender, EventArgs e)
+        private void Timer_Tick(Object sender, EventArgs e)
         {
             if (String.IsNullOrEmpty(this.RevolvingText))
                 return;
